@@ -10,13 +10,12 @@ using EO.WebBrowser;
 using norsatra.testmaker.question.import.config;
 using norsatra.testmaker.question.import.utils;
 using Aspose.Words.Saving;
-using Aspose.Words.Lists;
-using Aspose.Words.Tables;
 using Aspose.Words.Drawing;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
 using norsatra.testmaker.question.import.question;
 using norsatra.testmaker.question.import.cutting;
+using norsatra.testmaker.question.import.window_action;
 using static norsatra.testmaker.question.import.utils.FieldsHelper;
 using Document = Aspose.Words.Document;
 
@@ -100,6 +99,23 @@ namespace norsatra.testmaker.question.import
                     selection.Collapse(ref missing);
                 }
             }
+        }
+
+        /// <summary>
+        /// 取得 Word、文档和试题树，连接文档事件、鼠标钩子和页面接口，打开页面
+        /// </summary>
+        private void StaticInit()
+        {
+            this.application = Globals.ThisAddIn.Application;
+            this.document = Globals.ThisAddIn.document;
+            this.root = Globals.ThisAddIn.root;
+            this.document.SelectionChange += new SelectionEventHandler(ThisDocument_SelectionChange);
+            this.document.BeforeClose += new CancelEventHandler(ThisDocument_BeforeClose);
+            GenerateImage.setImagesPath(config.env.currentDirectory);
+            WindowsHooksCustom.SetWindowsHooks();
+            Global.Instance.eoBrowserCaller.Register(webView);
+            WindowAction.Register(webView);
+            webView.Url = config.env.webViewUrl;
         }
 
         private void ThisDocument_BeforeClose(object sender, CancelEventArgs _event)

@@ -4,7 +4,6 @@ using norsatra.testmaker.question.import.utils;
 using norsatra.testmaker.question.import.auth;
 using Aspose.Words;
 using Newtonsoft.Json;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Office.Tools.Ribbon;
 
 namespace norsatra.testmaker.question.import

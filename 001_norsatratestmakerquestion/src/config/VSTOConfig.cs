@@ -1,5 +1,5 @@
 using System;
-using norsatra.testmaker.question.util;
+using norsatra.testmaker.question.import.utils;
 using norsatra.testmaker.question.http;
 
 namespace norsatra.testmaker.question.config

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using norsatra.testmaker.question.util;
+using norsatra.testmaker.question.import.utils;
 using norsatra.testmaker.question.config;
 using norsatra.testmaker.question.http;
 

@@ -57,6 +57,12 @@ namespace norsatra.testmaker.question.import.stamp
             this.range = document.Range(start - 1, start);
         }
 
+        public override void endStampAction()
+        {
+            PaperQuestion question = endStamp(TargetType.Answer, stem => stem.answer);
+            AddQuestionAnswerEvent?.Invoke(ActionEventType.Answer_Add, question);
+        }
+
         public override void cleanStamp()
         {
             base.cleanStamp();

@@ -56,6 +56,12 @@ namespace norsatra.testmaker.question.import.stamp
             this.range = document.Range(start - 1, start);
         }
 
+        public override void endStampAction()
+        {
+            PaperQuestion question = endStamp(TargetType.Explanations, stem => stem.explanations);
+            AddQuestionExplanationsEvent?.Invoke(ActionEventType.Explanations_Add, question);
+        }
+
         public override void cleanStamp()
         {
             base.cleanStamp();

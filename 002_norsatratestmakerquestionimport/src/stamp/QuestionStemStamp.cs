@@ -56,6 +56,16 @@ namespace norsatra.testmaker.question.import.stamp
             }
         }
 
+        public override void endStampAction()
+        {
+            PaperQuestion question = endStamp(TargetType.QuestionStem, stem => stem);
+            if (StampType.Global.Equals(getStampType()))
+            {
+                paperQuestion.children.Add(question);
+            }
+            AddQuestionEvent?.Invoke(ActionEventType.Question_Stem_Add, question);
+        }
+
         public override void cleanStamp()
         {
             base.cleanStamp();

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using Word = Microsoft.Office.Interop.Word;
 using Tools = Microsoft.Office.Tools.Word;
 using System.Windows.Forms;
+using System.IO;
 using WindowMessages = norsatra.testmaker.question.import.utils.SafeNativeMethods.WindowMessages;
 
 namespace norsatra.testmaker.question.import.stamp
@@ -61,6 +62,22 @@ namespace norsatra.testmaker.question.import.stamp
         {
 
         }
+
+        /// <summary>
+        /// 在单击处盖结束章，为起始章到结束章的区域添加书签，返回被盖章的试题
+        /// </summary>
+        protected PaperQuestion endStamp(TargetType targetType, Func<PaperQuestion, QuestionElement> element)
+        {
+            PaperQuestion question = StampType.Global.Equals(type) ? currentChild : paperQuestion;
+            Word.Selection selection = application.Selection;
+            String strAppPath = GenerateImage.getStampImagePath(targetType, BadgeActionStatus.EndBadge, question.fullIndexName);
+            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(strAppPath);
+            inlineShape.AlternativeText = Path.GetFileName(strAppPath);
+
+            object bookmarkRange = document.Range(range.Start, selection.Start);
+            document.Bookmarks.Add(element(question).bookmarkName, ref bookmarkRange);
+            return question;
+        }
         private void switchStampAction()
         {
             if (BadgeActionStatus.StartBadge.Equals(actionStatus))
@@ -94,6 +111,8 @@ namespace norsatra.testmaker.question.import.stamp
                 }
             }
             document.SelectionChange -= new Tools.SelectionEventHandler(SelectionEventHandler);
+            // 停止后不再有未完成的起始章，之后的取消不能删除已盖好的章
+            range = null;
         }
 
         public virtual void cleanStamp()

@@ -26,13 +26,13 @@ namespace norsatra.testmaker.question.import.utils
         /// getStampImagePath returns an empty string.
         /// </summary>
         public static void setImagesPath(string path){
-            currentDirectory = System.IO.Path.Combine(path, "vsto\\import\\template\\images");
-            SavePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "testmaker_questions_import\\images");
+            currentDirectory = System.IO.Path.Combine(path, "vsto", "import", "template", "images");
+            SavePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "testmaker_questions_import", "images");
             // This object is read back by reflection, so the property names must match TargetType
             // and BadgeActionStatus member names exactly.
             StampImageBack = new
                    {
-                       StemType = new
+                       QuestionStem = new
                        {
                            StartBadge = new
                            {
@@ -45,7 +45,7 @@ namespace norsatra.testmaker.question.import.utils
                                prefix = "stem_end_"
                            }
                        },
-                       AnswerType = new
+                       Answer = new
                        {
                            StartBadge = new
                            {
@@ -58,7 +58,7 @@ namespace norsatra.testmaker.question.import.utils
                                prefix = "answer_end_",
                            }
                        },
-                       ExplanationsType = new
+                       Explanations = new
                        {
                            StartBadge = new
                            {

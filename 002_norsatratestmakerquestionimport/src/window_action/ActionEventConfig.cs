@@ -1,7 +1,6 @@
 using System;
 using norsatra.testmaker.question.import.stamp;
 using EO.WebBrowser;
-using EO.WebBrowser.DOM;
 using Newtonsoft.Json;
 using norsatra.testmaker.question.import.utils;
 

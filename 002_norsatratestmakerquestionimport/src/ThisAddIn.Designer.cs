@@ -1,0 +1,22 @@
+namespace norsatra.testmaker.question.import
+{
+    public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
+    {
+        public ThisAddIn(Microsoft.Office.Tools.Word.ApplicationFactory factory)
+        {
+            Globals.Factory = factory;
+            Globals.ThisAddIn = this;
+        }
+    }
+
+    internal sealed partial class Globals
+    {
+        private Globals()
+        {
+        }
+
+        internal static ThisAddIn ThisAddIn { get; set; }
+
+        internal static Microsoft.Office.Tools.Word.ApplicationFactory Factory { get; set; }
+    }
+}

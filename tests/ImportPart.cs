@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using EO.WebBrowser;
+using Microsoft.Office.Tools.Word;
+using norsatra.testmaker.question.import;
+using norsatra.testmaker.question.import.config;
+using norsatra.testmaker.question.import.utils;
+using norsatra.testmaker.question.import.window_action;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace tests
+{
+    /// <summary>
+    /// The import part started on a copy of a sample paper as the host and onLoad start it. The
+    /// licence refuses the task pane, so the test then does what StaticInit does and plays the page.
+    /// </summary>
+    public class ImportPart
+    {
+        public static readonly string RepositoryFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+        public ThisAddIn addIn;
+        public Document document;
+        public VSTOConfig config;
+        /// <summary>
+        /// The config onLoad read.
+        /// </summary>
+        public VSTOConfig startConfig;
+        public WebView webView = new WebView();
+
+        public ImportPart(string sample = "paper.docx")
+        {
+            Word.Application application = new Word.Application();
+            application.Documents.Open(CopySample(sample));
+            addIn = new ThisAddIn(new ApplicationFactory()) { Application = application };
+            Assert.Contains("licen", Assert.ThrowsAny<Exception>(() => addIn.onLoad()).Message);
+            document = addIn.document;
+            startConfig = Global.Instance.vstoConfig;
+            config = (VSTOConfig)ConfigArgument("002_norsatratestmakerquestionimport", NewFolder());
+            Global.Instance.vstoConfig = config;
+            GenerateImage.setImagesPath(config.env.currentDirectory);
+            WindowsHooksCustom.UnhookWindowsHooks();
+            WindowsHooksCustom.SetWindowsHooks();
+            WindowAction.Register(webView);
+        }
+
+        /// <summary>
+        /// Both stems of paper.docx marked in one Global stamp.
+        /// </summary>
+        public static ImportPart WithTwoStems()
+        {
+            ImportPart part = new ImportPart();
+            part.Page("WindowAction_startStamp", "{'stampType':'Global','targetType':'QuestionStem'}");
+            part.ClickAround("一、计算 1 + 1 = ？/");
+            part.ClickAround("二、计算 2 + 2 = ？");
+            return part;
+        }
+
+        public string Text => document.Range().Text;
+
+        public string[] Badges => document.Range().InlineShapes.Cast<Word.InlineShape>().Select(shape => shape.AlternativeText).ToArray();
+
+        public void Page(string function, string json) => webView.InvokeJSExtensionFunction(function, json.Replace('\'', '"'));
+
+        /// <summary>
+        /// A start click before the text and an end click after it.
+        /// </summary>
+        public void ClickAround(string text)
+        {
+            document.Click(Text.IndexOf(text));
+            document.Click(Text.IndexOf(text) + text.Length);
+        }
+
+        public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tests_" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public static string CopySample(string sample)
+        {
+            string copy = Path.Combine(NewFolder(), sample);
+            File.Copy(Path.Combine(RepositoryFolder, "stubs", "WordHost", "samples", sample), copy);
+            return copy;
+        }
+
+        /// <summary>
+        /// The last command-line argument a host gets: '/' then the config JSON for this machine.
+        /// </summary>
+        public static string ConfigArgument(string part, string workFolder) => "/" + JsonHelper.SerializeObject(new
+        {
+            username = "teacher",
+            password = "teacher123",
+            userId = 1,
+            qbankId = 7,
+            cookies = "",
+            eduSys = new { code = 31, name = "普通初中" },
+            subject = new { code = 13, name = "语文" },
+            grade = new { code = 14, name = "三年级" },
+            env = new { domain = ".localhost:8090", currentDirectory = Path.Combine(RepositoryFolder, part), tempFileDirectory = workFolder, webViewUrl = "about:blank" }
+        });
+    }
+}
