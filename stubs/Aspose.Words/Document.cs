@@ -55,7 +55,6 @@ namespace Aspose.Words
             setup.HeaderDistance = content.HeaderDistance;
             setup.FooterDistance = content.FooterDistance;
             setup.Orientation = content.Landscape ? Orientation.Landscape : Orientation.Portrait;
-            setup.PaperSize = PaperSizeOf(Math.Min(setup.PageWidth, setup.PageHeight), Math.Max(setup.PageWidth, setup.PageHeight));
             Body body = (Body)section.AppendChild(new Body());
             foreach (List<Item> items in content.Paragraphs)
             {
@@ -126,16 +125,10 @@ namespace Aspose.Words
             File.WriteAllBytes(fileName, content.Save());
         }
 
+        /// <summary>Writes HTML (the only save options the callers use).</summary>
         public void Save(string fileName, SaveOptions saveOptions)
         {
-            if (saveOptions is HtmlSaveOptions html)
-            {
-                html.Write(this, fileName);
-            }
-            else
-            {
-                Save(fileName);
-            }
+            ((HtmlSaveOptions)saveOptions).Write(this, fileName);
         }
 
         internal override void CopyOwnState()
@@ -168,14 +161,6 @@ namespace Aspose.Words
             return null;
         }
 
-        private static PaperSize PaperSizeOf(double shortSide, double longSide)
-        {
-            if (Math.Abs(shortSide - 595.3) < 2 && Math.Abs(longSide - 841.9) < 2)
-            {
-                return PaperSize.A4;
-            }
-            return Math.Abs(shortSide - 612) < 2 && Math.Abs(longSide - 792) < 2 ? PaperSize.Letter : PaperSize.Custom;
-        }
     }
 
     public class Section : CompositeNode

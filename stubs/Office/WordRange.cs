@@ -81,17 +81,10 @@ namespace Microsoft.Office.Interop.Word
 
         public Range Range => Live.Copy();
 
-        /// <summary>Collapses to the start (to the end when Direction is 0, wdCollapseEnd).</summary>
+        /// <summary>Collapses to the start, Word's default direction.</summary>
         public void Collapse(ref object Direction)
         {
-            if (Direction is int direction && direction == 0)
-            {
-                Live.Start = Live.End;
-            }
-            else
-            {
-                Live.End = Live.Start;
-            }
+            Live.End = Live.Start;
         }
     }
 

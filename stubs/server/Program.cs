@@ -11,248 +11,107 @@ namespace testmaker.server
 {
     public static class Program
     {
+        /// <summary>Maps bytes to chars one to one, so binary bodies can be searched as strings.</summary>
+        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         private static string filesDir;
         private static string importsDir;
-        private static int importCounter = 0;
 
         public static void Main(string[] args)
         {
             string storage = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "testmaker_server");
-            filesDir = Path.Combine(storage, "files");
-            importsDir = Path.Combine(storage, "imports");
-            Directory.CreateDirectory(filesDir);
-            Directory.CreateDirectory(importsDir);
+            filesDir = Directory.CreateDirectory(Path.Combine(storage, "files")).FullName;
+            importsDir = Directory.CreateDirectory(Path.Combine(storage, "imports")).FullName;
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://*:8090/");
             listener.Start();
             Console.WriteLine("listening on 8090");
-
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                try
+                string route = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath;
+                byte[] body = ReadBody(context.Request);
+                switch (route)
                 {
-                    Handle(context);
+                    case "POST /tutor-testworkshop/file/upload":
+                        Answer(context.Response, 200, Upload(context.Request.ContentType, body));
+                        break;
+                    case "GET /tutor-testworkshop/file/download":
+                        Download(context.Request.QueryString["file"], context.Response);
+                        break;
+                    case "POST /rz-pt/login":
+                        Answer(context.Response, 200, Login(JObject.Parse(Encoding.UTF8.GetString(body))));
+                        break;
+                    case "POST /tutor-testworkshop/question/import":
+                        Answer(context.Response, 200, Import(Encoding.UTF8.GetString(body)));
+                        break;
+                    default:
+                        Answer(context.Response, 404, Result(false, "not found"));
+                        break;
                 }
-                catch (Exception e)
+            }
+        }
+
+        /// <summary>
+        /// Stores the multipart field "file" under a new unique name and answers {"url": name}.
+        /// </summary>
+        private static JObject Upload(string contentType, byte[] body)
+        {
+            string boundary = "--" + Regex.Match(contentType ?? "", "boundary=\"?([^\";]+)").Groups[1].Value;
+            foreach (string part in Latin1.GetString(body).Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int headersEnd = part.IndexOf("\r\n\r\n");
+                string headers = headersEnd < 0 ? "" : part.Substring(0, headersEnd);
+                if (Regex.IsMatch(headers, "[; ]name=\"?file\"?(;|\r|$)", RegexOptions.Multiline))
                 {
-                    TryAnswer(context.Response, 400, Result(false, e.Message));
+                    string fileName = Regex.Match(headers, "filename=\"?([^\";\r]*)").Groups[1].Value;
+                    string name = Guid.NewGuid().ToString("N") + Path.GetExtension(fileName);
+                    // The part ends with the CRLF before the next boundary.
+                    File.WriteAllBytes(Path.Combine(filesDir, name), Latin1.GetBytes(part.Substring(headersEnd + 4, part.Length - headersEnd - 6)));
+                    return new JObject { ["url"] = name };
                 }
             }
+            return Result(false, "no file field");
         }
 
-        private static void Handle(HttpListenerContext context)
+        private static void Download(string name, HttpListenerResponse response)
         {
-            HttpListenerRequest request = context.Request;
-            HttpListenerResponse response = context.Response;
-            string path = request.Url.AbsolutePath;
-            string method = request.HttpMethod;
-
-            if (method == "POST" && path == "/tutor-testworkshop/file/upload")
-            {
-                Upload(request, response);
-            }
-            else if (method == "GET" && path == "/tutor-testworkshop/file/download")
-            {
-                Download(request, response);
-            }
-            else if (method == "POST" && path == "/rz-pt/login")
-            {
-                Login(request, response);
-            }
-            else if (method == "POST" && path == "/tutor-testworkshop/question/import")
-            {
-                Import(request, response);
-            }
-            else
-            {
-                Answer(response, 404, Result(false, "not found"));
-            }
-        }
-
-        private static void Upload(HttpListenerRequest request, HttpListenerResponse response)
-        {
-            string boundary = HeaderParameter(request.ContentType ?? "", "boundary");
-            if (string.IsNullOrEmpty(boundary))
-            {
-                Answer(response, 400, Result(false, "not multipart/form-data"));
-                return;
-            }
-            byte[] body = ReadBody(request);
-            string fileName;
-            byte[] content = FindFilePart(body, boundary, out fileName);
-            if (content == null)
-            {
-                Answer(response, 400, Result(false, "no file field"));
-                return;
-            }
-            string name = Guid.NewGuid().ToString("N") + Extension(fileName);
-            File.WriteAllBytes(Path.Combine(filesDir, name), content);
-            Answer(response, 200, new JObject { ["url"] = name });
-        }
-
-        private static void Download(HttpListenerRequest request, HttpListenerResponse response)
-        {
-            string name = request.QueryString["file"];
-            if (string.IsNullOrEmpty(name) || name.Contains("/") || name.Contains("\\") || name.Contains(".."))
-            {
-                Answer(response, 404, Result(false, "not found"));
-                return;
-            }
-            string file = Path.Combine(filesDir, name);
+            string file = Path.Combine(filesDir, Path.GetFileName(name ?? ""));
             if (!File.Exists(file))
             {
                 Answer(response, 404, Result(false, "not found"));
                 return;
             }
             byte[] bytes = File.ReadAllBytes(file);
-            response.StatusCode = 200;
             response.ContentType = "application/octet-stream";
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Close();
         }
 
-        private static void Login(HttpListenerRequest request, HttpListenerResponse response)
+        /// <summary>
+        /// Checks the user against users.json beside the program; a new session on success.
+        /// </summary>
+        private static JObject Login(JObject body)
         {
-            JObject body = JObject.Parse(Encoding.UTF8.GetString(ReadBody(request)));
-            string username = (string)body["username"];
-            string password = (string)body["password"];
-            string usersFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.json");
-            JArray users = JArray.Parse(File.ReadAllText(usersFile, Encoding.UTF8));
-            bool known = !string.IsNullOrEmpty(username) && users.Any(u =>
-                (string)u["username"] == username && (string)u["password"] == password);
-            if (known)
-            {
-                Answer(response, 200, Result(true, "SESSION=" + Guid.NewGuid().ToString("N")));
-            }
-            else
-            {
-                Answer(response, 200, Result(false, "wrong user name or password"));
-            }
+            JArray users = JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.json"), Encoding.UTF8));
+            bool known = !string.IsNullOrEmpty((string)body["username"])
+                && users.Any(user => (string)user["username"] == (string)body["username"] && (string)user["password"] == (string)body["password"]);
+            return known ? Result(true, "SESSION=" + Guid.NewGuid().ToString("N")) : Result(false, "wrong user name or password");
         }
 
-        private static void Import(HttpListenerRequest request, HttpListenerResponse response)
+        /// <summary>
+        /// Stores the posted question tree; refuses one without questions.
+        /// </summary>
+        private static JObject Import(string text)
         {
-            string text = Encoding.UTF8.GetString(ReadBody(request));
-            JObject body = JObject.Parse(text);
-            JArray questions = body["questions"] as JArray;
+            JArray questions = JObject.Parse(text)["questions"] as JArray;
             if (questions == null || questions.Count == 0)
             {
-                Answer(response, 200, Result(false, "no question to import"));
-                return;
+                return Result(false, "no question to import");
             }
-            // Ticks first, then a counter: the newest file sorts last by name.
-            importCounter++;
-            string name = DateTime.UtcNow.Ticks.ToString("D19") + "_" + importCounter.ToString("D6") + ".json";
-            File.WriteAllText(Path.Combine(importsDir, name), text, new UTF8Encoding(false));
-            Answer(response, 200, Result(true, questions.Count + " questions"));
-        }
-
-        /// <summary>
-        /// The bytes of the part named "file", between the blank line after its headers and the CRLF before the next boundary.
-        /// </summary>
-        private static byte[] FindFilePart(byte[] body, string boundary, out string fileName)
-        {
-            fileName = null;
-            byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary);
-            byte[] nextDelimiter = Encoding.ASCII.GetBytes("\r\n--" + boundary);
-            byte[] headerEnd = Encoding.ASCII.GetBytes("\r\n\r\n");
-
-            int pos = IndexOf(body, delimiter, 0);
-            while (pos >= 0)
-            {
-                int headersStart = pos + delimiter.Length;
-                // "--boundary--" closes the body.
-                if (headersStart + 1 < body.Length && body[headersStart] == '-' && body[headersStart + 1] == '-')
-                {
-                    return null;
-                }
-                int headersStop = IndexOf(body, headerEnd, headersStart);
-                if (headersStop < 0)
-                {
-                    return null;
-                }
-                int contentStart = headersStop + headerEnd.Length;
-                int contentStop = IndexOf(body, nextDelimiter, contentStart);
-                if (contentStop < 0)
-                {
-                    return null;
-                }
-                string headers = Encoding.UTF8.GetString(body, headersStart, headersStop - headersStart);
-                string disposition = null;
-                foreach (string line in headers.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    if (line.StartsWith("Content-Disposition:", StringComparison.OrdinalIgnoreCase))
-                    {
-                        disposition = line.Substring("Content-Disposition:".Length);
-                    }
-                }
-                if (disposition != null && HeaderParameter(disposition, "name") == "file")
-                {
-                    fileName = HeaderParameter(disposition, "filename") ?? HeaderParameter(disposition, "filename*");
-                    byte[] content = new byte[contentStop - contentStart];
-                    Array.Copy(body, contentStart, content, 0, content.Length);
-                    return content;
-                }
-                pos = contentStop + 2;
-            }
-            return null;
-        }
-
-        private static int IndexOf(byte[] data, byte[] pattern, int start)
-        {
-            for (int i = start; i <= data.Length - pattern.Length; i++)
-            {
-                int j = 0;
-                while (j < pattern.Length && data[i + j] == pattern[j])
-                {
-                    j++;
-                }
-                if (j == pattern.Length)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
-        /// <summary>
-        /// A parameter of a header value, quoted or not (HttpClient writes name=file unquoted).
-        /// </summary>
-        private static string HeaderParameter(string header, string name)
-        {
-            foreach (Match m in Regex.Matches(header, "(?:^|;)\\s*([^=;\\s]+)\\s*=\\s*(?:\"([^\"]*)\"|([^;]*))"))
-            {
-                if (string.Equals(m.Groups[1].Value, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value.Trim();
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// The original file's extension, only letters and digits kept safe; otherwise none.
-        /// </summary>
-        private static string Extension(string fileName)
-        {
-            if (string.IsNullOrEmpty(fileName))
-            {
-                return "";
-            }
-            int dot = fileName.LastIndexOf('.');
-            if (dot < 0)
-            {
-                return "";
-            }
-            string ext = fileName.Substring(dot + 1);
-            if (ext.Length == 0 || ext.Length > 10 || !ext.All(char.IsLetterOrDigit))
-            {
-                return "";
-            }
-            return "." + ext;
+            File.WriteAllText(Path.Combine(importsDir, DateTime.UtcNow.Ticks + ".json"), text);
+            return Result(true, questions.Count + " questions");
         }
 
         private static byte[] ReadBody(HttpListenerRequest request)
@@ -277,18 +136,6 @@ namespace testmaker.server
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Close();
-        }
-
-        private static void TryAnswer(HttpListenerResponse response, int status, JObject json)
-        {
-            try
-            {
-                Answer(response, status, json);
-            }
-            catch (Exception)
-            {
-                // The response was already sent or the client went away.
-            }
         }
     }
 }
