@@ -78,6 +78,7 @@ namespace norsatra.testmaker.question.import.stamp
             document.Bookmarks.Add(element(question).bookmarkName, ref bookmarkRange);
             return question;
         }
+
         private void switchStampAction()
         {
             if (BadgeActionStatus.StartBadge.Equals(actionStatus))
