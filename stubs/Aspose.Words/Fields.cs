@@ -8,7 +8,7 @@ namespace Aspose.Words.Fields
 {
     public enum FieldType
     {
-        FieldNone, FieldHyperlink, FieldUnknown, FieldPage, FieldRef, FieldTOC
+        FieldNone, FieldHyperlink, FieldUnknown
     }
 
     public class FieldStart : Node
@@ -30,12 +30,6 @@ namespace Aspose.Words.Fields
                         return FieldType.FieldNone;
                     case "HYPERLINK":
                         return FieldType.FieldHyperlink;
-                    case "PAGE":
-                        return FieldType.FieldPage;
-                    case "REF":
-                        return FieldType.FieldRef;
-                    case "TOC":
-                        return FieldType.FieldTOC;
                 }
                 return FieldType.FieldUnknown;
             }

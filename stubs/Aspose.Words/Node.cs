@@ -18,11 +18,15 @@ namespace Aspose.Words
         internal CompositeNode parent;
         public abstract NodeType NodeType { get; }
         public CompositeNode ParentNode => parent;
-        public Node NextSibling => Sibling(1);
-        public Node PreviousSibling => Sibling(-1);
+        public Node NextSibling
+        {
+            get
+            {
+                int index = parent == null ? -1 : parent.children.IndexOf(this) + 1;
+                return index > 0 && index < parent.children.Count ? parent.children[index] : null;
+            }
+        }
 
-        /// <summary>The Document at the root of this node's tree, or null.</summary>
-        public Document Document => Root as Document;
         public Range Range => new Range(this);
 
         internal Node Root
@@ -76,16 +80,6 @@ namespace Aspose.Words
         {
             CompositeNode root = Root as CompositeNode;
             return root == null ? new List<Node> { this } : root.Descendants(NodeType.Any, true);
-        }
-
-        private Node Sibling(int step)
-        {
-            if (parent == null)
-            {
-                return null;
-            }
-            int index = parent.children.IndexOf(this) + step;
-            return index >= 0 && index < parent.children.Count ? parent.children[index] : null;
         }
     }
 
