@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
 using EO.WebBrowser;
 using Microsoft.Office.Tools.Word;
 using norsatra.testmaker.question.import;
@@ -56,6 +59,46 @@ namespace tests
             part.ClickAround("一、计算 1 + 1 = ？/");
             part.ClickAround("二、计算 2 + 2 = ？");
             return part;
+        }
+
+        /// <summary>
+        /// The task pane's control made without its constructor (the licence stays in force), then its own
+        /// StaticInit run on it. Its hooks replace the part's; the shared page caller is put back after it.
+        /// </summary>
+        public OpertionControl StaticInit()
+        {
+            OpertionControl control = (OpertionControl)FormatterServices.GetUninitializedObject(typeof(OpertionControl));
+            GC.SuppressFinalize(control);
+            control.config = config;
+            control.webView = webView;
+            EoBrowserCaller caller = Global.Instance.eoBrowserCaller;
+            Global.Instance.eoBrowserCaller = new EoBrowserCaller();
+            WindowsHooksCustom.UnhookWindowsHooks();
+            typeof(OpertionControl).GetMethod("StaticInit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+            Global.Instance.eoBrowserCaller = caller;
+            return control;
+        }
+
+        /// <summary>
+        /// Runs the action and closes the message box it shows; gives the box's text, null when none was shown.
+        /// </summary>
+        public static string DismissMessageBox(Action action)
+        {
+            string shown = null;
+            using (Timer timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return shown;
         }
 
         public string Text => document.Range().Text;

@@ -19,6 +19,7 @@ using Xunit;
 
 namespace tests
 {
+    [Collection(nameof(Server))]
     public class ImportTests
     {
         [Fact]
@@ -31,6 +32,30 @@ namespace tests
             Assert.Same(part.addIn.Application.ActiveDocument, part.addIn.document);
             Assert.Empty(part.addIn.root.children);
             Assert.Null(part.addIn.taskPane);
+        }
+
+        [Fact]
+        public void SelectingABadgeShowsTheWarningAndCollapsesTheSelection()
+        {
+            ImportPart part = ImportPart.WithTwoStems();
+            part.StaticInit();
+            int badge = part.Text.IndexOf("一、计算") - 1;
+
+            Assert.Equal("选中区域包含特殊标记", ImportPart.DismissMessageBox(() => part.document.Click(badge, badge + 3)));
+            Assert.Equal(new[] { badge, badge }, new[] { part.addIn.Application.Selection.Start, part.addIn.Application.Selection.End });
+        }
+
+        [Fact]
+        public void ClosingTheDocumentClosesItWithoutSaving()
+        {
+            ImportPart part = new ImportPart();
+            part.StaticInit();
+            byte[] file = File.ReadAllBytes(part.document.FullName);
+            part.document.Range(0, 0).InsertBefore("改动");
+
+            part.document.Close(Microsoft.Office.Interop.Word.WdSaveOptions.wdSaveChanges);
+            Assert.Equal(0, part.addIn.Application.Documents.Count);
+            Assert.Equal(file, File.ReadAllBytes(part.document.FullName));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 namespace tests
 {
+    [Collection(nameof(Server))]
     public class QuestionPartTests
     {
         private static readonly string Template = Path.Combine(ImportPart.RepositoryFolder, "001_norsatratestmakerquestion", "vsto", "template", "QTemplate.docx");

@@ -39,14 +39,14 @@ namespace Microsoft.Office.Tools.Word
         private static extern int DeliverMouseMessage(uint message, int x, int y);
 
         /// <summary>
-        /// A left click at a character position (the host's part): the mouse hooks see
-        /// WM_LBUTTONDOWN, the selection collapses there, SelectionChange is raised.
+        /// A left click at a character position, or a drag from there to end (the host's part): the
+        /// mouse hooks see WM_LBUTTONDOWN, the selection becomes that range, SelectionChange is raised.
         /// </summary>
-        public void Click(int position)
+        public void Click(int position, int? end = null)
         {
             DeliverMouseMessage(0x0201, position, 0);
             Selection.Start = position;
-            Selection.End = position;
+            Selection.End = end ?? position;
             SelectionChange?.Invoke(this, new SelectionEventArgs(Application.Selection));
         }
 

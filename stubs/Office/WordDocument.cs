@@ -104,7 +104,8 @@ namespace Microsoft.Office.Interop.Word
                 closing = false;
                 return;
             }
-            if (Equals(SaveChanges, WdSaveOptions.wdSaveChanges))
+            // A handler may have closed the document already.
+            if (Equals(SaveChanges, WdSaveOptions.wdSaveChanges) && Application.Documents.List.Contains(this))
             {
                 Save();
             }

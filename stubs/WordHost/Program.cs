@@ -56,7 +56,7 @@ namespace WordHost
             }
             text.MouseUp += (sender, e) =>
             {
-                document.Click(text.SelectionStart);
+                document.Click(text.SelectionStart, text.SelectionStart + text.SelectionLength);
                 refresh();
             };
             form.Controls.Add(text);
