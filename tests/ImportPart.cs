@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -115,6 +116,12 @@ namespace tests
             document.Click(Text.IndexOf(text));
             document.Click(Text.IndexOf(text) + text.Length);
         }
+
+        /// <summary>
+        /// Starts a program of bin/ under Mono, each argument quoted.
+        /// </summary>
+        public static Process StartInMono(string program, params string[] arguments) => Process.Start(new ProcessStartInfo("mono",
+            string.Join(" ", new[] { Path.Combine(RepositoryFolder, "bin", program) }.Concat(arguments).Select(argument => "\"" + argument.Replace("\"", "\\\"") + "\""))) { UseShellExecute = false });
 
         public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tests_" + Guid.NewGuid().ToString("N"))).FullName;
 

@@ -24,8 +24,7 @@ namespace tests
         public void StartsInWordHostAndCopiesTheTemplateIntoTheWorkingFolder()
         {
             string folder = ImportPart.NewFolder();
-            string[] arguments = { Bin("WordHost.exe"), Bin("norsatratestmakerquestion.dll"), ImportPart.CopySample("question.docx"), ImportPart.ConfigArgument("001_norsatratestmakerquestion", folder) };
-            Process host = Process.Start(new ProcessStartInfo("mono", string.Join(" ", arguments.Select(argument => "\"" + argument.Replace("\"", "\\\"") + "\""))) { UseShellExecute = false });
+            Process host = ImportPart.StartInMono("WordHost.exe", Bin("norsatratestmakerquestion.dll"), ImportPart.CopySample("question.docx"), ImportPart.ConfigArgument("001_norsatratestmakerquestion", folder));
             string copy = Path.Combine(folder, "QTemplate.docx");
             for (int i = 0; i < 150 && !File.Exists(copy); i++)
             {

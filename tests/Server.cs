@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -13,8 +12,7 @@ namespace tests
     /// </summary>
     public sealed class Server : IDisposable
     {
-        private readonly Process process = Process.Start(new ProcessStartInfo("mono",
-            "\"" + Path.Combine(ImportPart.RepositoryFolder, "bin", "server.exe") + "\" \"" + ImportPart.NewFolder() + "\"") { UseShellExecute = false });
+        private readonly Process process = ImportPart.StartInMono("server.exe", ImportPart.NewFolder());
 
         public Server()
         {
