@@ -78,6 +78,23 @@ namespace tests
         }
 
         [Fact]
+        public void ChildStemsAreMarkedInsideTheirParentsRegionOnly()
+        {
+            ImportPart part = ImportPart.WithTwoStems();
+            PaperQuestion first = part.addIn.root.children[0];
+
+            part.Page("WindowAction_startStamp", "{'stampType':'Global','targetType':'QuestionStem','questionId':'" + first.questionId + "'}");
+            Assert.Null(ImportPart.DismissMessageBox(() => part.ClickAround("计算 1 + 1 = ？")));
+
+            PaperQuestion child = Assert.Single(first.children);
+            Assert.Equal("/计算 1 + 1 = ？/", child.getBookmark().Range.Text);
+            Assert.Equal(new[] { "stem_start_1.png", "stem_start_1.1.png", "stem_end_1.1.png", "figure", "stem_end_1.png" }, part.Badges.Take(5));
+            QuestionStemStamp stamp = new QuestionStemStamp(first) { document = part.document, application = part.addIn.Application };
+            stamp.setStampType(StampType.Global);
+            Assert.False(stamp.validInsertPoint(part.Text.IndexOf("计算 2")));
+        }
+
+        [Fact]
         public void CancelCleanAndSelect()
         {
             ImportPart part = ImportPart.WithTwoStems();

@@ -28,7 +28,6 @@ namespace norsatra.testmaker.question.import.stamp
 
         public StampOperate(PaperQuestion paperQuestion)
         {
-            WindowsHooksCustom.WindowMessagesEvent += new WindowsHooksCustom.WindowMessagesHandler(messagesEvent);
             this.paperQuestion = paperQuestion;
         }
 
@@ -93,6 +92,7 @@ namespace norsatra.testmaker.question.import.stamp
 
         public void listening()
         {
+            WindowsHooksCustom.WindowMessagesEvent += new WindowsHooksCustom.WindowMessagesHandler(messagesEvent);
             document.SelectionChange += new Tools.SelectionEventHandler(SelectionEventHandler);
         }
 
@@ -111,6 +111,7 @@ namespace norsatra.testmaker.question.import.stamp
                     }
                 }
             }
+            WindowsHooksCustom.WindowMessagesEvent -= new WindowsHooksCustom.WindowMessagesHandler(messagesEvent);
             document.SelectionChange -= new Tools.SelectionEventHandler(SelectionEventHandler);
             // 停止后不再有未完成的起始章，之后的取消不能删除已盖好的章
             range = null;
@@ -152,7 +153,9 @@ namespace norsatra.testmaker.question.import.stamp
         {
             bool valid = true;
             Word.Bookmark findBookmark = findOptimalBookmark(selection);
-            if (findBookmark != null)
+            //落在已有试题区域内时，只能是所盖试题的父级试题区域
+            PaperQuestion parent = StampType.Global.Equals(type) ? paperQuestion : paperQuestion.parent;
+            if (findBookmark != null && (parent == null || findBookmark.Name != parent.bookmarkName))
             {
                 valid = false;
             }

@@ -102,7 +102,7 @@ namespace norsatra.testmaker.question.import.utils
             }
             // Always passing the message on keeps the click reaching other hooks and the target
             // window.
-            return SafeNativeMethods.CallNextHookEx(_hookIdKeyboard, nCode, wParam, lParam);
+            return SafeNativeMethods.CallNextHookEx(_hookIdMouse, nCode, wParam, lParam);
         }
 
         private static IntPtr KeyboardHookCallback(int nCode, IntPtr wParam, IntPtr lParam)
