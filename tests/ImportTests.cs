@@ -70,6 +70,7 @@ namespace tests
             string session = config.cookies;
             Assert.NotEqual("登录成功", settings.login("teacher", "wrong"));
             Assert.Equal(session, config.cookies);
+            Assert.Equal("登录成功", settings.login("o'neil", "o'neil123"));
             config.env.rzPTContext = "http://rz-pt.localhost:1/rz-pt/login";
             Assert.Equal("请输入用户名", settings.login("", "teacher123"));
         }

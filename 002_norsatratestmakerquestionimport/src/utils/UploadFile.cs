@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Cache;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 using norsatra.testmaker.question.import.utils;
 using Cookie = System.Net.Cookie;
@@ -85,9 +87,9 @@ namespace norsatra.testmaker.question.import.utils {
         public string post(string url, string postData)
         {
             initCookie(url);
-            // Every single quote becomes a double quote, including apostrophes inside string
-            // values.
-            postData = postData.Replace('\'','\"');
+            // JSON written with single quotes (as the page may pass it) is read and written back
+            // with double quotes; apostrophes inside string values stay as they are.
+            postData = JToken.ReadFrom(new JsonTextReader(new StringReader(postData)) { DateParseHandling = DateParseHandling.None }).ToString(Formatting.None);
             using (var content = new StringContent(postData))
             {
                 content.Headers.ContentType =
