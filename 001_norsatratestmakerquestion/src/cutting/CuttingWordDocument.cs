@@ -315,12 +315,11 @@ namespace norsatra.testmaker.question.cutting
                     // show in the page.
                     string replacePattern = @"(?<=<img .+?)alt="".+?""(?=.+?/>)";
                     htmlText = Regex.Replace(htmlText, replacePattern, "");
-
-                    string pattern = @"&#xa0;";
-                    htmlText = Regex.Replace(htmlText, pattern, "&nbsp;");
-
-
                 }
+
+                string pattern = @"&#xa0;";
+                htmlText = Regex.Replace(htmlText, pattern, "&nbsp;");
+
                 //写入文件
                 File.WriteAllText(htmlFileName, htmlText);
             }

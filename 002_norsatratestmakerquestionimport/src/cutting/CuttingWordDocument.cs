@@ -234,16 +234,17 @@ namespace norsatra.testmaker.question.import.cutting
                     //替换alt为空白，防止出现乱码
                     string imageAltEscape = "(?<=<img .+?)alt=\".+?\"(?=.+?/>)";
                     htmlText = System.Text.RegularExpressions.Regex.Replace(htmlText, imageAltEscape, "");
-                    //替换空格为nbsp;
-                    string spacesEscape = "&#xa0;";
-                    htmlText = System.Text.RegularExpressions.Regex.Replace(htmlText, spacesEscape, "&nbsp;");
                 }
+                //替换空格为nbsp;
+                string spacesEscape = "&#xa0;";
+                htmlText = System.Text.RegularExpressions.Regex.Replace(htmlText, spacesEscape, "&nbsp;");
                 File.WriteAllText(htmlFullFileName, htmlText);
             }
             catch (Exception ex)
             {
 
                 System.Windows.Forms.MessageBox.Show(ex.Message);
+                throw;
             }
             finally
             {

@@ -165,7 +165,9 @@ namespace norsatra.testmaker.question.import.utils
             Rectangle rect = new Rectangle(x, y, width, height);
             // Clone throws when rect falls outside the bitmap, e.g. text wider than the
             // background; the catch in getStampImagePath then yields an empty path.
+            Bitmap wholeImage = image;
             image = image.Clone(rect, image.PixelFormat);
+            wholeImage.Dispose();
 
 
             Graphics graphic = Graphics.FromImage(image);
@@ -175,6 +177,8 @@ namespace norsatra.testmaker.question.import.utils
             image.Save(savePath, System.Drawing.Imaging.ImageFormat.Png);
 
             graphic.Dispose();
+            fontColor.Dispose();
+            font.Dispose();
             image.Dispose();
             backImage.Dispose();
 
