@@ -24,42 +24,7 @@ namespace norsatra.testmaker.question.import.utils
         static IntPtr _hookIdMouse = IntPtr.Zero;
         static IntPtr _hookIdKeyboard = IntPtr.Zero;
 
-        private static WindowMessagesHandler _windowMessagesEvent;
-        /// <summary>
-        /// Lock-free add and remove: CompareExchange retries until no other thread changed the
-        /// handler list between the read and the write.
-        /// </summary>
-        public static event WindowMessagesHandler WindowMessagesEvent
-        {
-            add
-            {
-                {
-                    WindowMessagesHandler windowMessagesHandlerTemp = _windowMessagesEvent;
-                    WindowMessagesHandler compareWindowMessagesHandlerTemp;
-                    do
-                    {
-                        compareWindowMessagesHandlerTemp = windowMessagesHandlerTemp;
-                        WindowMessagesHandler newWindowMessagesHandlerTemp = (WindowMessagesHandler)Delegate.Combine(compareWindowMessagesHandlerTemp, value);
-                        windowMessagesHandlerTemp = System.Threading.Interlocked.CompareExchange(ref _windowMessagesEvent, newWindowMessagesHandlerTemp, compareWindowMessagesHandlerTemp);
-                    }
-                    while (windowMessagesHandlerTemp != compareWindowMessagesHandlerTemp);
-                }
-            }
-            remove
-            {
-                {
-                    WindowMessagesHandler windowMessagesHandlerTemp = _windowMessagesEvent;
-                    WindowMessagesHandler compareWindowMessagesHandlerTemp;
-                    do
-                    {
-                        compareWindowMessagesHandlerTemp = windowMessagesHandlerTemp;
-                        WindowMessagesHandler newWindowMessagesHandlerTemp = (WindowMessagesHandler)Delegate.Remove(compareWindowMessagesHandlerTemp, value);
-                        windowMessagesHandlerTemp = System.Threading.Interlocked.CompareExchange(ref _windowMessagesEvent, newWindowMessagesHandlerTemp, compareWindowMessagesHandlerTemp);
-                    }
-                    while (windowMessagesHandlerTemp != compareWindowMessagesHandlerTemp);
-                }
-            }
-        }
+        public static event WindowMessagesHandler WindowMessagesEvent;
 
         /// <summary>
         /// Call on the thread whose input is watched, since the thread id binds the hooks to it. A
@@ -93,9 +58,9 @@ namespace norsatra.testmaker.question.import.utils
                 var windowMessages = (SafeNativeMethods.WindowMessages)(uint)(int)wParam;
                 if (windowMessages == SafeNativeMethods.WindowMessages.WM_LBUTTONDOWN)
                 {
-                    if (_windowMessagesEvent != null)
+                    if (WindowMessagesEvent != null)
                     {
-                        _windowMessagesEvent(windowMessages);
+                        WindowMessagesEvent(windowMessages);
                     }
                     Debug.WriteLine("{0} event detected at position {1} - {2}", windowMessages, mouseHookStructEx.pt.X, mouseHookStructEx.pt.Y);
                 }
