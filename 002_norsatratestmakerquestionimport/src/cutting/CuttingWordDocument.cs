@@ -68,7 +68,7 @@ namespace norsatra.testmaker.question.import.cutting
         private Document saveAsDocument(string fileName, Document sourceDoc, Document emptyDoc, Bookmark bookmark)
         {
             ArrayList nodes = AsposeWordsUtil.ExtractContent(bookmark.BookmarkStart, bookmark.BookmarkEnd, false);
-            Document document = (Document)AsposeWordsUtil.GenerateDocument(sourceDoc, emptyDoc, nodes);
+            Document document = AsposeWordsUtil.GenerateDocument(sourceDoc, emptyDoc, nodes);
             FieldsHelper.convertFieldsToStaticText(document, FieldType.FieldHyperlink);
             deleteAllTags(document);
             document.Save(fileName);

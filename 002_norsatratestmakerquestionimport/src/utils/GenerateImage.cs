@@ -138,13 +138,13 @@ namespace norsatra.testmaker.question.import.utils
                     }
                     else
                     {
-                        x = backImage.Width - (int)textWidth;
-                        width = (int)textWidth;
+                        x = backImage.Width - textWidth;
+                        width = textWidth;
                     }
 
-                    // The division is done on ints before the float cast: width 32 and textWidth
+                    // The division is done on ints: width 32 and textWidth
                     // 20 put the text at 6, and text at least 32 wide starts at 0.
-                    textRect = new RectangleF((float)((width - textWidth) / 2), (float)0, (float)width, (float)height);
+                    textRect = new RectangleF((width - textWidth) / 2, 0, width, height);
 
                     break;
                 case BadgeActionStatus.EndBadge:
@@ -155,11 +155,11 @@ namespace norsatra.testmaker.question.import.utils
                     }
                     else
                     {
-                        width = (int)textWidth;
+                        width = textWidth;
                     }
 
                     // Same centring moved 4 pixels right, e.g. width 32 and textWidth 20 give 10.
-                    textRect = new RectangleF((float)((width - textWidth) / 2 + 4), (float)0, (float)width, (float)height);
+                    textRect = new RectangleF((width - textWidth) / 2 + 4, 0, width, height);
                     break;
             }
             Rectangle rect = new Rectangle(x, y, width, height);
