@@ -36,7 +36,6 @@ namespace norsatra.testmaker.question.config
                 // The first character of args is skipped, so the JSON must start at index 1; any
                 // parse failure, including a null or short string, is swallowed and the cast
                 // yields null.
-                String configJson = args.Substring(1);
                 vstoConfig = JsonHelper.DeserializeJsonToObject<VSTOConfig>(args.Substring(1));
                 Env env = vstoConfig.env;
                 // Upload and download URLs are always rebuilt from env.domain, so any URL values

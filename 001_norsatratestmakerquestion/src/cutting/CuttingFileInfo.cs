@@ -100,14 +100,12 @@ namespace norsatra.testmaker.question.cutting
         {
             // Only the extension changes, so the HTML sits beside its Word file, e.g. answer.docx
             // becomes answer.html.
-            string htmlFileName = Path.ChangeExtension(wordFullPath, ".html");
-            return htmlFileName;
+            return Path.ChangeExtension(wordFullPath, ".html");
         }
         
         public string getWordFullPath(string wordName)
         {
-            string worldFullPath = Path.Combine(this.target, wordName);
-            return worldFullPath;
+            return Path.Combine(this.target, wordName);
         }
 
         /// <summary>

@@ -240,8 +240,7 @@ namespace norsatra.testmaker.question.cutting
             // Layout is refreshed so the copied page settings apply before the template is cloned
             // for reuse.
             emptyDoc.UpdatePageLayout();
-            Aspose.Words.Document clone = emptyDoc.Clone();
-            return clone;
+            return emptyDoc.Clone();
         }
 
         /// <summary>

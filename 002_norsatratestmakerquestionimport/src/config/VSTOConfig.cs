@@ -61,7 +61,6 @@ namespace norsatra.testmaker.question.import.config
             VSTOConfig config = null;
             try
             {
-                var testString = args.Substring(1);
                 config = JsonHelper.DeserializeJsonToObject<VSTOConfig>(args.Substring(1));
                 Env env = config.env;
                 env.rzPTContext = string.Format("http://rz-pt{0}/rz-pt/login", env.domain);

@@ -59,8 +59,7 @@ namespace norsatra.testmaker.question.import.cutting
             {
                 style.IsQuickStyle = true;
             }
-            Document realDocument = templateDocument.Clone();
-            return realDocument;
+            return templateDocument.Clone();
         }
         /// <summary>
         /// 合并成独立的文件

@@ -200,8 +200,7 @@ namespace norsatra.testmaker.question.import.stamp
 
         public string getValidMessage()
         {
-            string m = "提示信息：当前插入的位置不正确，错误原因可能是如下情况之一：\n\r  （1）当前标记的试题区域不能在其他试题区域内\n\r  （2）子级试题的区域必须在自己的父级试题区域内\n\r  （3）要标记子级试题的区域必须先标记父级试题区域";
-            return m;
+            return "提示信息：当前插入的位置不正确，错误原因可能是如下情况之一：\n\r  （1）当前标记的试题区域不能在其他试题区域内\n\r  （2）子级试题的区域必须在自己的父级试题区域内\n\r  （3）要标记子级试题的区域必须先标记父级试题区域";
         }
 
         public void setStampType(StampType type)

@@ -20,8 +20,7 @@ namespace norsatra.testmaker.question.import.utils
         {
             JsonSerializer serializer = new JsonSerializer();
             StringReader sr = new StringReader(json);
-            CallHttpParams o = (CallHttpParams)serializer.Deserialize(new JsonTextReader(sr), typeof(CallHttpParams));
-            return o;
+            return (CallHttpParams)serializer.Deserialize(new JsonTextReader(sr), typeof(CallHttpParams));
         }
 
 

@@ -18,11 +18,10 @@ namespace norsatra.testmaker.question.import.utils
         public string ToJson()
         {
 
-            string output = Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings()
+            return Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings()
             {
                 ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore
             });
-            return output;
         }
 
     }

@@ -43,8 +43,7 @@ namespace norsatra.testmaker.question.import.utils
 
             onCallHttpPost += (param) => {
                 var resJson = UploadFile.Instance.post(param.url, param.data);
-                CallerResult rs = new CallerResult(true, resJson);
-                return rs;
+                return new CallerResult(true, resJson);
             };
         }
 
@@ -70,8 +69,7 @@ namespace norsatra.testmaker.question.import.utils
 
             onCallHttpGet += (param) => {
                 var resJson = UploadFile.Instance.get(param.url);
-                CallerResult rs = new CallerResult(true, resJson);
-                return rs;
+                return new CallerResult(true, resJson);
             };
         }
     }

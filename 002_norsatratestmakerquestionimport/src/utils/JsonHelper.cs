@@ -20,8 +20,7 @@ namespace norsatra.testmaker.question.import.utils
             //Object reference loop handling
             jsonSerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
             
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(o, jsonSerializerSettings);
-            return json;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(o, jsonSerializerSettings);
         }
         /// <summary>
         /// Deserializes the json to object.
@@ -36,8 +35,7 @@ namespace norsatra.testmaker.question.import.utils
             object o = serializer.Deserialize(new JsonTextReader(sr), typeof(T));
             // Empty input or a JSON null gives null here rather than an exception; a JSON value
             // that cannot map to T still throws.
-            T t = o as T;
-            return t;
+            return o as T;
         }
 
         /// <summary>
@@ -53,8 +51,7 @@ namespace norsatra.testmaker.question.import.utils
             object o = serializer.Deserialize(new JsonTextReader(sr), typeof(List<T>));
             // Same null result for empty input or a JSON null; a JSON object instead of an array
             // throws.
-            List<T> list = o as List<T>;
-            return list;
+            return o as List<T>;
         }
 
         /// <summary>
@@ -68,8 +65,7 @@ namespace norsatra.testmaker.question.import.utils
         /// </summary>
         public static T DeserializeAnonymousType<T>(string json, T anonymousTypeObject)
         {
-            T t = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
-            return t;
+            return Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
         }
     }
 }

@@ -42,9 +42,7 @@ namespace norsatra.testmaker.question.import.utils {
         private void initCookie(string url)
         {
             string cookies = Global.Instance.vstoConfig.cookies;
-
-            var _cookies = cookies;
-            foreach (string cookie in _cookies.Split(new char[] { ';' }))
+            foreach (string cookie in cookies.Split(new char[] { ';' }))
             {
                 var parts = cookie.Split(new char[] { '=' }, 2);
                 if (parts.Length < 2)
@@ -79,9 +77,7 @@ namespace norsatra.testmaker.question.import.utils {
                 // A non-success status does not throw here; the error body is returned as if it
                 // were the result.
                 var postResult = _client.PostAsync(url, formData).Result;
-                var jsonString = postResult.Content.ReadAsStringAsync().Result;
-
-                return jsonString;
+                return postResult.Content.ReadAsStringAsync().Result;
             }
         }
         public string post(string url, string postData)
@@ -96,17 +92,15 @@ namespace norsatra.testmaker.question.import.utils {
                     new MediaTypeHeaderValue("application/json");
 
                 var postResult = _client.PostAsync(url, content).Result;
-                var jsonString = postResult.Content.ReadAsStringAsync().Result;
-                return jsonString;
+                return postResult.Content.ReadAsStringAsync().Result;
             }
         }
 
         public string get(string url)
         {
             initCookie(url);
-            var getResult = _client.GetAsync(url).Result; ;
-            var jsonString = getResult.Content.ReadAsStringAsync().Result;
-            return jsonString;
+            var getResult = _client.GetAsync(url).Result;
+            return getResult.Content.ReadAsStringAsync().Result;
         }
  
     }

@@ -28,8 +28,7 @@ namespace norsatra.testmaker.question.import.window_action
          public static explicit operator ActionEventConfig (JSExtInvokeArgs _event){
             ActionEventConfig obj = null;
             try{
-                object[] args = _event.Arguments;
-                string json = (string)args[0];
+                string json = (string)_event.Arguments[0];
 
                 obj = JsonHelper.DeserializeJsonToObject<ActionEventConfig>(json);
 
