@@ -26,7 +26,7 @@ namespace norsatra.testmaker.question.import
             catch (Exception err)
             {
                 MessageBox.Show("由於未知的錯誤，無法啟動系統，請連絡系統管理員，錯誤訊息：" + err.ToString());
-            };
+            }
         }
 
         private void buttonImportTestPaper_Click(object sender, RibbonControlEventArgs e)

@@ -216,7 +216,7 @@ namespace norsatra.testmaker.question.import.cutting
                 double distance = ConvertUtil.MillimeterToPoint(0.42);
                 builder.PageSetup.RightMargin += builder.PageSetup.LeftMargin - distance;
                 builder.PageSetup.LeftMargin = distance;
-                document.Save(htmlFullFileName, options); ;
+                document.Save(htmlFullFileName, options);
                 string htmlText = File.ReadAllText(htmlFullFileName);
                 /*
                  * 替换掉文件中所有的图片
@@ -244,9 +244,6 @@ namespace norsatra.testmaker.question.import.cutting
 
                 System.Windows.Forms.MessageBox.Show(ex.Message);
                 throw;
-            }
-            finally
-            {
             }
         }
         /// <summary>
