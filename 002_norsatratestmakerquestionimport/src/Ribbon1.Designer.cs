@@ -13,23 +13,23 @@ namespace norsatra.testmaker.question.import
 
         private void InitializeComponent()
         {
-            this.tab1 = this.Factory.CreateRibbonTab();
-            this.group1 = this.Factory.CreateRibbonGroup();
+            this.tabQuestionBank = this.Factory.CreateRibbonTab();
+            this.groupTestPaper = this.Factory.CreateRibbonGroup();
             this.buttonImportTestPaper = this.Factory.CreateRibbonButton();
-            this.button1 = this.Factory.CreateRibbonButton();
+            this.buttonSettings = this.Factory.CreateRibbonButton();
             // 
-            // tab1
+            // tabQuestionBank
             // 
-            this.tab1.Groups.Add(this.group1);
-            this.tab1.Label = "题库";
-            this.tab1.Name = "tab1";
+            this.tabQuestionBank.Groups.Add(this.groupTestPaper);
+            this.tabQuestionBank.Label = "题库";
+            this.tabQuestionBank.Name = "tabQuestionBank";
             // 
-            // group1
+            // groupTestPaper
             // 
-            this.group1.Items.Add(this.buttonImportTestPaper);
-            this.group1.Items.Add(this.button1);
-            this.group1.Label = "试卷";
-            this.group1.Name = "group1";
+            this.groupTestPaper.Items.Add(this.buttonImportTestPaper);
+            this.groupTestPaper.Items.Add(this.buttonSettings);
+            this.groupTestPaper.Label = "试卷";
+            this.groupTestPaper.Name = "groupTestPaper";
             // 
             // buttonImportTestPaper
             // 
@@ -37,23 +37,23 @@ namespace norsatra.testmaker.question.import
             this.buttonImportTestPaper.Name = "buttonImportTestPaper";
             this.buttonImportTestPaper.Click += new RibbonControlEventHandler(this.buttonImportTestPaper_Click);
             // 
-            // button1
+            // buttonSettings
             // 
-            this.button1.Label = "设置";
-            this.button1.Name = "button1";
-            this.button1.Click += new RibbonControlEventHandler(this.button1_Click);
+            this.buttonSettings.Label = "设置";
+            this.buttonSettings.Name = "buttonSettings";
+            this.buttonSettings.Click += new RibbonControlEventHandler(this.buttonSettings_Click);
             // 
             // Ribbon1
             // 
-            this.Tabs.Add(this.tab1);
+            this.Tabs.Add(this.tabQuestionBank);
             this.Load += new RibbonUIEventHandler(this.Ribbon1_Load);
         }
 
         #endregion
 
-        internal RibbonTab tab1;
-        internal RibbonGroup group1;
+        internal RibbonTab tabQuestionBank;
+        internal RibbonGroup groupTestPaper;
         internal RibbonButton buttonImportTestPaper;
-        internal RibbonButton button1;
+        internal RibbonButton buttonSettings;
     }
 }

@@ -45,7 +45,7 @@ namespace norsatra.testmaker.question.import
 
         }
 
-        private void button1_Click(object sender, RibbonControlEventArgs e)
+        private void buttonSettings_Click(object sender, RibbonControlEventArgs e)
         {
             settings.ShowDialog();
         }

@@ -300,15 +300,15 @@ namespace norsatra.testmaker.question.cutting
                 foreach (FileInfo imageFile in imageFiles)
                 {
                     string uploadResult = UploadFile.uploadMultipart(this.config.env.uploadFileUrl, imageFile.FullName);
-                    var v = new { url = string.Empty };
-                    v = JsonHelper.DeserializeAnonymousType(uploadResult, v);
-                    string img64 = this.config.env.fileDownloadUrl + v.url;
+                    var result = new { url = string.Empty };
+                    result = JsonHelper.DeserializeAnonymousType(uploadResult, result);
+                    string imageUrl = this.config.env.fileDownloadUrl + result.url;
 
                     // Only src attributes exactly equal to the local image path are swapped for
                     // the server URL, so ImagesFolder must give full paths in the HTML.
                     string regexStr = "(?<=<img src=\")" + Regex.Escape(imageFile.FullName) + "(?=\")";
 
-                    htmlText = Regex.Replace(htmlText, regexStr, img64);
+                    htmlText = Regex.Replace(htmlText, regexStr, imageUrl);
 
                     // alt attributes are removed from img tags so file-based alt text does not
                     // show in the page.
@@ -363,16 +363,16 @@ namespace norsatra.testmaker.question.cutting
                 {
                     object start = paragraph.Range.End - 1;
                     object end = paragraph.Range.End - 1;
-                    Microsoft.Office.Interop.Word.Range range1 = sourceDoc.Range(ref start, ref end);
+                    Microsoft.Office.Interop.Word.Range paragraphEnd = sourceDoc.Range(ref start, ref end);
                     // An empty first paragraph gets two spaces so the region is not judged empty
                     // and skipped.
                     if (paragraphStr == "")
                     {
-                        range1.InsertBefore("  ");
+                        paragraphEnd.InsertBefore("  ");
                     }
                     else if (paragraphStr == "/")
                     {
-                        range1.InsertBefore("\r");
+                        paragraphEnd.InsertBefore("\r");
                     }
                 }
 

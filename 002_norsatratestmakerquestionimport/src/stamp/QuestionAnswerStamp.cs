@@ -49,9 +49,9 @@ namespace norsatra.testmaker.question.import.stamp
             {
                 indexName = paperQuestion.fullIndexName;
             }
-            String strAppPath = GenerateImage.getStampImagePath(TargetType.Answer, BadgeActionStatus.StartBadge, indexName);
-            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(strAppPath);
-            inlineShape.AlternativeText = Path.GetFileName(strAppPath);
+            String imagePath = GenerateImage.getStampImagePath(TargetType.Answer, BadgeActionStatus.StartBadge, indexName);
+            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(imagePath);
+            inlineShape.AlternativeText = Path.GetFileName(imagePath);
 
             int start = selection.Start;
             this.range = document.Range(start - 1, start);

@@ -48,9 +48,9 @@ namespace norsatra.testmaker.question.import.stamp
             {
                 indexName = paperQuestion.fullIndexName;
             }
-            String strAppPath = GenerateImage.getStampImagePath(TargetType.Explanations, BadgeActionStatus.StartBadge, indexName);
-            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(strAppPath);
-            inlineShape.AlternativeText = Path.GetFileName(strAppPath);
+            String imagePath = GenerateImage.getStampImagePath(TargetType.Explanations, BadgeActionStatus.StartBadge, indexName);
+            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(imagePath);
+            inlineShape.AlternativeText = Path.GetFileName(imagePath);
 
             int start = selection.Start;
             this.range = document.Range(start - 1, start);

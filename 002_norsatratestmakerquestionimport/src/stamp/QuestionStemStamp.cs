@@ -47,9 +47,9 @@ namespace norsatra.testmaker.question.import.stamp
                 {
                     stemString = paperQuestion.fullIndexName;
                 }
-                String strAppPath = GenerateImage.getStampImagePath(TargetType.QuestionStem, BadgeActionStatus.StartBadge, stemString);
-                Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(strAppPath);
-                inlineShape.AlternativeText = Path.GetFileName(strAppPath);
+                String imagePath = GenerateImage.getStampImagePath(TargetType.QuestionStem, BadgeActionStatus.StartBadge, stemString);
+                Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(imagePath);
+                inlineShape.AlternativeText = Path.GetFileName(imagePath);
 
                 int start = selection.Start;
                 this.range = document.Range(start - 1, start);

@@ -69,9 +69,9 @@ namespace norsatra.testmaker.question.import.stamp
         {
             PaperQuestion question = StampType.Global.Equals(type) ? currentChild : paperQuestion;
             Word.Selection selection = application.Selection;
-            String strAppPath = GenerateImage.getStampImagePath(targetType, BadgeActionStatus.EndBadge, question.fullIndexName);
-            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(strAppPath);
-            inlineShape.AlternativeText = Path.GetFileName(strAppPath);
+            String imagePath = GenerateImage.getStampImagePath(targetType, BadgeActionStatus.EndBadge, question.fullIndexName);
+            Word.InlineShape inlineShape = selection.InlineShapes.AddPicture(imagePath);
+            inlineShape.AlternativeText = Path.GetFileName(imagePath);
 
             object bookmarkRange = document.Range(range.Start, selection.Start);
             document.Bookmarks.Add(element(question).bookmarkName, ref bookmarkRange);
